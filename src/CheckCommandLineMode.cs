@@ -118,7 +118,7 @@ namespace evvoNo
             int temp;
             // A non-zero prepare status stops here, because validation needs a prepared licence
             // file.
-            temp = (int)((ILicProtectorEasyGo251)protector).PrepareAdvanced(licFilePath, Classes.SQLQueries.Info);
+            temp = (int)((ILicProtectorEasyGo251)protector).PrepareAdvanced(licFilePath, SQLQueries.Info);
             if (temp != 0)
             {
                 scenario = CommandLineScenario.Error;
