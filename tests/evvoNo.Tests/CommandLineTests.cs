@@ -1,0 +1,292 @@
+using System;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace evvoNo.Tests
+{
+    /// <summary>
+    /// The command-line jobs (C1-C11) through ParseCommandString.Proccess, as Program.Main calls it
+    /// behind the licence check, against the SQL Server stand-in.
+    /// </summary>
+    public class CommandLineTests
+    {
+        static bool Run(params string[] args)
+        {
+            return ParseCommandString.Proccess(args);
+        }
+
+        static void Attach(StandIn server, string database)
+        {
+            server.Scalar(string.Format("EXEC sp_attach_db N'{0}', N'{1}'", database, server.NewDataFile(database)));
+            server.Scalar("CREATE TABLE item (id int PRIMARY KEY, name nvarchar(50))", database);
+        }
+
+        static object Status(StandIn server, string database)
+        {
+            return server.Scalar(string.Format("SELECT DATABASEPROPERTYEX(N'{0}', 'Status')", database));
+        }
+
+        [Fact]
+        public void StartSqlStartsTheNamedInstance()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "evvono-net-" + Guid.NewGuid().ToString("N"));
+            int port = StandIn.FreePort();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(StandIn.Repository, "stubs", "bin") + Path.PathSeparator + path);
+            Environment.SetEnvironmentVariable("EVVONO_SQLSERVER_ROOT", root);
+            Environment.SetEnvironmentVariable("EVVONO_SQLSERVER_PORT", port.ToString());
+            try
+            {
+                Assert.True(Run("/startsql", "/server", "EVVTEST"));
+
+                using (SqlConnection connection = new SqlConnection("Data Source=127.0.0.1," + port + ";User ID=sa;Password=;Pooling=false"))
+                {
+                    connection.Open();
+                    Assert.Equal("09.00.1399", connection.ServerVersion);
+                }
+                Assert.True(File.Exists(Path.Combine(root, "catalog.EVVTEST.json")));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                Process.GetProcessById(int.Parse(File.ReadAllText(Path.Combine(root, "EVVTEST.pid")).Trim())).Kill();
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
+        public void DatabaseExistAnswersInTheExitCode()
+        {
+            using (StandIn server = new StandIn())
+            {
+                Func<string, int> exitCode = database =>
+                {
+                    ProcessStartInfo psi = new ProcessStartInfo("mono", string.Format("\"{0}\" /databaseexist /server {1} /database {2}",
+                        Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "evvoNo.Tests.exe"), server.Name, database));
+                    psi.UseShellExecute = false;
+                    using (Process child = Process.Start(psi))
+                    {
+                        child.WaitForExit();
+                        return child.ExitCode;
+                    }
+                };
+
+                Assert.Equal(1, exitCode("msdb"));
+                Assert.Equal(0, exitCode("Nowhere"));
+            }
+        }
+
+        [Fact]
+        public void AttachAttachesTheDataFileWithANewLog()
+        {
+            using (StandIn server = new StandIn())
+            {
+                string data = server.NewDataFile("Shop");
+
+                Assert.True(Run("/attach", "/server", server.Name, "/database", "Shop", "/mdfpath", data));
+
+                Assert.Equal("ONLINE", Status(server, "Shop"));
+                Assert.True(File.Exists(server.Local(@"C:\Data\Shop_log.ldf")));
+            }
+        }
+
+        [Fact]
+        public void DetachRemovesTheDatabaseAndKeepsItsFiles()
+        {
+            using (StandIn server = new StandIn())
+            {
+                Attach(server, "Shop");
+
+                Assert.True(Run("/detach", "/server", server.Name, "/database", "Shop"));
+
+                Assert.Equal(DBNull.Value, Status(server, "Shop"));
+                Assert.True(File.Exists(server.Local(@"C:\Data\Shop.mdf")));
+            }
+        }
+
+        [Fact]
+        public void DisconnectDbEndsTheSessionsOfTheDatabase()
+        {
+            using (StandIn server = new StandIn())
+            {
+                Attach(server, "Shop");
+                using (SqlConnection user = server.Open("Shop"))
+                {
+                    Assert.True(Run("/disconnectdb", "/server", server.Name, "/database", "Shop"));
+
+                    Assert.Null(server.Scalar("SELECT sp.spid FROM sysprocesses sp WHERE sp.dbid IN (select sd.dbid from sysdatabases sd where sd.[name]=N'Shop')"));
+                    SqlCommand command = user.CreateCommand();
+                    command.CommandText = "SELECT COUNT(*) FROM item";
+                    Assert.ThrowsAny<Exception>(() => command.ExecuteScalar());
+                }
+            }
+        }
+
+        [Fact]
+        public void BackupDbWritesABackupThatRestores()
+        {
+            using (StandIn server = new StandIn())
+            {
+                Attach(server, "Shop");
+                server.Scalar("INSERT INTO item VALUES (1, N'tea')", "Shop");
+
+                Assert.True(Run("/backupdb", @"C:\Data\Shop.bak", "/server", server.Name, "/database", "Shop"));
+
+                Assert.True(File.Exists(server.Local(@"C:\Data\Shop.bak")));
+                server.Scalar(@"RESTORE DATABASE Copy FROM DISK = N'C:\Data\Shop.bak'");
+                Assert.Equal("tea", server.Scalar("SELECT name FROM item", "Copy"));
+            }
+        }
+
+        [Fact]
+        public void BackupLogWritesTheStatementsSinceTheLastLogBackup()
+        {
+            using (StandIn server = new StandIn())
+            {
+                Attach(server, "Shop");
+                server.Scalar("INSERT INTO item VALUES (1, N'tea')", "Shop");
+
+                Assert.True(Run("/backuplog", @"C:\Data\Shop1.trn", "/server", server.Name, "/database", "Shop"));
+
+                Assert.Contains("INSERT INTO item VALUES (1, N'tea')", File.ReadAllText(server.Local(@"C:\Data\Shop1.trn")));
+                Assert.DoesNotContain("INSERT", File.ReadAllText(server.Local(@"C:\Data\Shop_log.ldf")));
+            }
+        }
+
+        /// <summary>
+        /// Backs up Shop, then two logs; a third change is never backed up.
+        /// </summary>
+        static void BackupChain(StandIn server)
+        {
+            Attach(server, "Shop");
+            server.Scalar(@"BACKUP DATABASE Shop TO DISK = N'C:\Data\Shop.bak'");
+            server.Scalar("INSERT INTO item VALUES (1, N'tea')", "Shop");
+            server.Scalar(@"BACKUP LOG Shop TO DISK = N'C:\Data\Shop1.trn'");
+            server.Scalar("INSERT INTO item VALUES (2, N'milk')", "Shop");
+            server.Scalar(@"BACKUP LOG Shop TO DISK = N'C:\Data\Shop2.trn'");
+            server.Scalar("INSERT INTO item VALUES (3, N'cake')", "Shop");
+        }
+
+        [Fact]
+        public void RestoreDbAppliesTheLogsInOrderAndRecovers()
+        {
+            using (StandIn server = new StandIn())
+            {
+                BackupChain(server);
+
+                Assert.True(Run("/restoredb", @"C:\Data\Shop.bak", "/restorelog", @"C:\Data\Shop1.trn", "/rl", @"C:\Data\Shop2.trn",
+                    "/server", server.Name, "/database", "Shop"));
+
+                Assert.Equal("ONLINE", Status(server, "Shop"));
+                Assert.Equal("tea,milk", server.Scalar("SELECT group_concat(name) FROM (SELECT name FROM item ORDER BY id)", "Shop"));
+            }
+        }
+
+        [Fact]
+        public void RestoreLogOutOfOrderIsError4305AndLeavesTheDatabaseRestoring()
+        {
+            using (StandIn server = new StandIn())
+            {
+                BackupChain(server);
+
+                Run("/restoredb", @"C:\Data\Shop.bak", "/rl", @"C:\Data\Shop2.trn", "/rl", @"C:\Data\Shop1.trn", "/server", server.Name, "/database", "Shop");
+
+                Assert.Equal("RESTORING", Status(server, "Shop"));
+                using (SQLServerUtility sql = new SQLServerUtility(server.Name))
+                {
+                    SqlException error = Assert.Throws<SqlException>(() => sql.RestoreLogNoRecovery("Shop", @"C:\Data\Shop2.trn"));
+                    Assert.Equal(4305, error.Number);
+                }
+            }
+        }
+
+        [Fact]
+        public void ShrinkGivesBackFreeSpace()
+        {
+            using (StandIn server = new StandIn())
+            {
+                Attach(server, "Shop");
+                server.Scalar("WITH RECURSIVE n(v) AS (SELECT 1 UNION ALL SELECT v + 1 FROM n WHERE v < 20) INSERT INTO item SELECT v, zeroblob(100000) FROM n", "Shop");
+                server.Scalar("DELETE FROM item", "Shop");
+                long before = new FileInfo(server.Local(@"C:\Data\Shop.mdf")).Length;
+
+                Assert.True(Run("/shrink", "/server", server.Name, "/database", "Shop"));
+
+                Assert.True(new FileInfo(server.Local(@"C:\Data\Shop.mdf")).Length < before / 10);
+            }
+        }
+
+        [Fact]
+        public void RunSqlRunsTheScriptInTheDatabase()
+        {
+            using (StandIn server = new StandIn())
+            {
+                Attach(server, "Shop");
+                string script = Path.Combine(server.Root, "script.sql");
+                File.WriteAllText(script, "CREATE TABLE price (id int, value int)\r\nGO\r\nINSERT INTO price VALUES (1, 5)\r\nGO\r\n");
+
+                Assert.True(Run("/runsql", script, "/server", server.Name, "/database", "Shop"));
+
+                Assert.Equal(5L, server.Scalar("SELECT value FROM price", "Shop"));
+            }
+        }
+
+        [Fact]
+        public void RunSqlRollsBackAllBatchesWhenOneFails()
+        {
+            using (StandIn server = new StandIn())
+            {
+                Attach(server, "Shop");
+                string script = Path.Combine(server.Root, "script.sql");
+                File.WriteAllText(script, "CREATE TABLE price (id int)\r\nGO\r\nINSERT INTO nowhere VALUES (1)\r\nGO\r\n");
+
+                Assert.False(Run("/runsql", script, "/server", server.Name, "/database", "Shop"));
+
+                Assert.Equal(0L, server.Scalar("SELECT COUNT(*) FROM sqlite_master WHERE name = 'price'", "Shop"));
+            }
+        }
+
+        [Fact]
+        public void SeveralSwitchesRunInOrder()
+        {
+            using (StandIn server = new StandIn())
+            {
+                Attach(server, "Shop");
+                using (SqlConnection user = server.Open("Shop"))
+                {
+                    Assert.True(Run("/server", server.Name, "/database", "Shop", "/detach", "/backupdb", @"C:\Data\Shop.bak", "/disconnectdb"));
+                }
+
+                Assert.True(File.Exists(server.Local(@"C:\Data\Shop.bak")));
+                Assert.Equal(DBNull.Value, Status(server, "Shop"));
+            }
+        }
+
+        [Fact]
+        public void AMissingFileClearsItsAction()
+        {
+            using (StandIn server = new StandIn())
+            {
+                Assert.False(Run("/attach", "/server", server.Name, "/database", "Shop", "/mdfpath", @"C:\Data\Missing.mdf"));
+
+                Assert.Equal(DBNull.Value, Status(server, "Shop"));
+            }
+        }
+
+        [Fact]
+        public void WithoutDatabaseTheDatabaseActionsAreCleared()
+        {
+            using (StandIn server = new StandIn())
+            {
+                Attach(server, "Shop");
+
+                Assert.False(Run("/backupdb", @"C:\Data\Shop.bak", "/detach", "/server", server.Name));
+
+                Assert.False(File.Exists(server.Local(@"C:\Data\Shop.bak")));
+                Assert.Equal("ONLINE", Status(server, "Shop"));
+            }
+        }
+    }
+}
