@@ -7,7 +7,8 @@ the statements evvoNo sends on real files: --root is the server's disk (C:\\X\\y
 each one-letter folder under ROOT is a fixed drive), a data file (.mdf) is an SQLite database whose
 user_version is its log sequence number, a log file (.ldf) holds the statements run since the last
 log backup, and ROOT/catalog.json keeps the databases across restarts. Windows sign-in is not
-checked: the NTLM answer is accepted as it comes. It listens on 127.0.0.1 only.
+checked: the NTLM answer is accepted as it comes. It listens on 127.0.0.1 only, and answers as the
+SQL Server Browser (SSRP) on UDP 127.0.0.1:1434 when that port is free.
 
     python3 sqlserver.py --root DIR [--port 1433] [--instance MSSQLSERVER] [--sa-password PW]
 """
@@ -1024,6 +1025,20 @@ STATEMENTS = [
 ]
 
 
+def browser(stand_in, udp):
+    """SQL Server Browser (SSRP) on UDP 127.0.0.1:1434: CLNT_UCAST_EX and CLNT_UCAST_INST.
+
+    The server names itself 127.0.0.1, the only address it listens on: Mono's SqlClient takes the
+    host's own name to its network address, where nothing of the stand-in answers."""
+    answer = ('ServerName;127.0.0.1;InstanceName;%s;IsClustered;No;Version;9.00.1399.06;tcp;%d;;'
+              % (stand_in.instance, stand_in.port)).encode('latin-1')
+    while True:
+        request, client = udp.recvfrom(4096)
+        asked = request[1:].split(b'\x00')[0].decode('latin-1').upper()
+        if request[:1] in (b'\x02', b'\x03') or (request[:1] == b'\x04' and asked == stand_in.instance):
+            udp.sendto(struct.pack('<BH', 0x05, len(answer)) + answer, client)
+
+
 class TcpServer(socketserver.ThreadingTCPServer):
     daemon_threads = True
     allow_reuse_address = True
@@ -1039,6 +1054,12 @@ def main():
     tcp = TcpServer(('127.0.0.1', args.port), Session)
     stand_in = Server(args.root, args.instance, args.sa_password, tcp.server_address[1])
     tcp.stand_in = stand_in
+    udp = socket.socket(socket.AF_INET, socket.SOCK_DGRAM)
+    try:
+        udp.bind(('127.0.0.1', 1434))
+        threading.Thread(target=browser, args=(stand_in, udp), daemon=True).start()
+    except OSError as e:
+        print('SQL Server Browser not started (UDP 1434: %s)' % e, flush=True)
     print('listening on 127.0.0.1,%d as %s' % (stand_in.port, stand_in.name), flush=True)
     tcp.serve_forever()
 

@@ -9,7 +9,8 @@ namespace evvoNo.Tests
 {
     /// <summary>
     /// Answers the windows that the program opens while a test's call runs: a timer on the test's
-    /// thread hands every newly opened form to the answer, as a user would click it.
+    /// thread hands every open form to the answer, as a user would click it, until the answer
+    /// says it has answered that form.
     /// </summary>
     sealed class Dialogs : IDisposable
     {
@@ -18,16 +19,22 @@ namespace evvoNo.Tests
         public readonly List<string> Texts = new List<string>();
 
         public Dialogs(Action<Form> answer)
+            : this(form => { answer(form); return true; })
         {
+        }
+
+        public Dialogs(Func<Form, bool> answer)
+        {
+            seen.AddRange(Application.OpenForms.Cast());
             timer.Tick += delegate
             {
                 foreach (Form form in new List<Form>(Application.OpenForms.Cast()))
                 {
-                    if (!seen.Contains(form) && form.Visible)
+                    string text = form.GetType().Name + ": " + AllText(form);
+                    if (!seen.Contains(form) && form.Visible && answer(form))
                     {
                         seen.Add(form);
-                        Texts.Add(form.GetType().Name + ": " + AllText(form));
-                        answer(form);
+                        Texts.Add(text);
                     }
                 }
             };

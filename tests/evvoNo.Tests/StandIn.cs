@@ -16,17 +16,21 @@ namespace evvoNo.Tests
         public static readonly string Repository = FindRepository();
         readonly Process process;
         public readonly string Root = Path.Combine(Path.GetTempPath(), "evvono-" + Guid.NewGuid().ToString("N"));
-        public readonly int Port = FreePort();
+        public readonly int Port;
 
-        public StandIn(string arguments = "")
+        public StandIn(string arguments = "", int port = 0)
         {
+            Port = port == 0 ? FreePort() : port;
+            Environment.SetEnvironmentVariable("ODBCSYSINI", Path.Combine(Repository, "stubs", "odbc", "build"));
             Environment.SetEnvironmentVariable("NTLM_USER_FILE", Path.Combine(Repository, "stubs", "windows", "ntlm_user_file"));
             ProcessStartInfo psi = new ProcessStartInfo("python3", string.Format("\"{0}\" --root \"{1}\" --port {2} {3}",
                 Path.Combine(Repository, "stubs", "sqlserver", "sqlserver.py"), Root, Port, arguments));
             psi.UseShellExecute = false;
             psi.RedirectStandardOutput = true;
             process = Process.Start(psi);
-            process.StandardOutput.ReadLine();
+            while (!process.StandardOutput.ReadLine().StartsWith("listening"))
+            {
+            }
         }
 
         public string Name
