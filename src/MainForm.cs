@@ -742,7 +742,7 @@ namespace evvoNo
 			try
 			{
 				downloadLinkLabel.LinkVisited = true;
-				Process.Start((String)downloadLinkLabel.Tag);
+				Program.Open((String)downloadLinkLabel.Tag);
 			}
 			catch { }
 		}
@@ -1643,7 +1643,7 @@ namespace evvoNo
 		{
 			try
 			{
-				Process.Start("http://www.vendor.example/evvono.aspx");
+				Program.Open("http://www.vendor.example/evvono.aspx");
 				companyLinkLabel.LinkVisited = true;
 			}
 			catch { }
@@ -1654,7 +1654,7 @@ namespace evvoNo
 			try
 			{
 				const string mailAddress = "mailto:support@vendor.example?subject=evvoNo Support";
-				Process.Start(mailAddress);
+				Program.Open(mailAddress);
 				mailLinkLabel.LinkVisited = true;
 			}
 			catch { }
@@ -1669,7 +1669,7 @@ namespace evvoNo
 
 			try
 			{
-				Process.Start(fileName);
+				Program.Open(fileName);
 				linkLabel1.LinkVisited = true;
 			}
 			catch { }
@@ -1679,7 +1679,7 @@ namespace evvoNo
 		{
 			try
 			{
-				Process.Start("http://www.vendor.example/evvono_video.aspx");
+				Program.Open("http://www.vendor.example/evvono_video.aspx");
 				linkLabel2.LinkVisited = true;
 			}
 			catch { }

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Windows.Forms;
 
 namespace evvoNo
@@ -25,6 +26,22 @@ namespace evvoNo
             if (!ParseCommandString.Proccess(args))
             {
                 Application.Run(new MainForm());
+            }
+        }
+
+        /// <summary>
+        /// Hands a URL, mail address or file to the system. Mono's shell execute on Linux fails
+        /// before it reaches xdg-open, so there xdg-open is called directly.
+        /// </summary>
+        public static void Open(string target)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                Process.Start("xdg-open", "\"" + target + "\"");
+            }
+            else
+            {
+                Process.Start(target);
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -41,9 +42,49 @@ namespace evvoNo.Tests
             timer.Start();
         }
 
-        static string AllText(Control control)
+        /// <summary>
+        /// Clicks the form's button with that text (a message box's Yes, No, OK); false when it has none.
+        /// </summary>
+        public static bool Press(Form form, string text)
         {
-            string text = control.Text;
+            foreach (Button button in Buttons(form))
+            {
+                if (button.Text.Replace("&", "") == text)
+                {
+                    button.PerformClick();
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Answers Yes where a message box asks, else OK.
+        /// </summary>
+        public static bool Agree(Form form)
+        {
+            return Press(form, "Yes") || Press(form, "OK");
+        }
+
+        static IEnumerable<Button> Buttons(Control control)
+        {
+            foreach (Control child in control.Controls)
+            {
+                if (child is Button)
+                {
+                    yield return (Button)child;
+                }
+                foreach (Button button in Buttons(child))
+                {
+                    yield return button;
+                }
+            }
+        }
+
+        public static string AllText(Control control)
+        {
+            FieldInfo message = control.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+            string text = control.Text + (message != null ? " " + message.GetValue(control) : "");
             foreach (Control child in control.Controls)
             {
                 text += " " + AllText(child);
