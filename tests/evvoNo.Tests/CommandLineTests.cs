@@ -17,17 +17,6 @@ namespace evvoNo.Tests
             return ParseCommandString.Proccess(args);
         }
 
-        static void Attach(StandIn server, string database)
-        {
-            server.Scalar(string.Format("EXEC sp_attach_db N'{0}', N'{1}'", database, server.NewDataFile(database)));
-            server.Scalar("CREATE TABLE item (id int PRIMARY KEY, name nvarchar(50))", database);
-        }
-
-        static object Status(StandIn server, string database)
-        {
-            return server.Scalar(string.Format("SELECT DATABASEPROPERTYEX(N'{0}', 'Status')", database));
-        }
-
         [Fact]
         public void StartSqlStartsTheNamedInstance()
         {
@@ -87,7 +76,7 @@ namespace evvoNo.Tests
 
                 Assert.True(Run("/attach", "/server", server.Name, "/database", "Shop", "/mdfpath", data));
 
-                Assert.Equal("ONLINE", Status(server, "Shop"));
+                Assert.Equal("ONLINE", server.Property("Shop", "Status"));
                 Assert.True(File.Exists(server.Local(@"C:\Data\Shop_log.ldf")));
             }
         }
@@ -97,11 +86,11 @@ namespace evvoNo.Tests
         {
             using (StandIn server = new StandIn())
             {
-                Attach(server, "Shop");
+                server.Attach("Shop");
 
                 Assert.True(Run("/detach", "/server", server.Name, "/database", "Shop"));
 
-                Assert.Equal(DBNull.Value, Status(server, "Shop"));
+                Assert.Equal(DBNull.Value, server.Property("Shop", "Status"));
                 Assert.True(File.Exists(server.Local(@"C:\Data\Shop.mdf")));
             }
         }
@@ -111,7 +100,7 @@ namespace evvoNo.Tests
         {
             using (StandIn server = new StandIn())
             {
-                Attach(server, "Shop");
+                server.Attach("Shop");
                 using (SqlConnection user = server.Open("Shop"))
                 {
                     Assert.True(Run("/disconnectdb", "/server", server.Name, "/database", "Shop"));
@@ -129,7 +118,7 @@ namespace evvoNo.Tests
         {
             using (StandIn server = new StandIn())
             {
-                Attach(server, "Shop");
+                server.Attach("Shop");
                 server.Scalar("INSERT INTO item VALUES (1, N'tea')", "Shop");
 
                 Assert.True(Run("/backupdb", @"C:\Data\Shop.bak", "/server", server.Name, "/database", "Shop"));
@@ -145,7 +134,7 @@ namespace evvoNo.Tests
         {
             using (StandIn server = new StandIn())
             {
-                Attach(server, "Shop");
+                server.Attach("Shop");
                 server.Scalar("INSERT INTO item VALUES (1, N'tea')", "Shop");
 
                 Assert.True(Run("/backuplog", @"C:\Data\Shop1.trn", "/server", server.Name, "/database", "Shop"));
@@ -160,7 +149,7 @@ namespace evvoNo.Tests
         /// </summary>
         static void BackupChain(StandIn server)
         {
-            Attach(server, "Shop");
+            server.Attach("Shop");
             server.Scalar(@"BACKUP DATABASE Shop TO DISK = N'C:\Data\Shop.bak'");
             server.Scalar("INSERT INTO item VALUES (1, N'tea')", "Shop");
             server.Scalar(@"BACKUP LOG Shop TO DISK = N'C:\Data\Shop1.trn'");
@@ -179,7 +168,7 @@ namespace evvoNo.Tests
                 Assert.True(Run("/restoredb", @"C:\Data\Shop.bak", "/restorelog", @"C:\Data\Shop1.trn", "/rl", @"C:\Data\Shop2.trn",
                     "/server", server.Name, "/database", "Shop"));
 
-                Assert.Equal("ONLINE", Status(server, "Shop"));
+                Assert.Equal("ONLINE", server.Property("Shop", "Status"));
                 Assert.Equal("tea,milk", server.Scalar("SELECT group_concat(name) FROM (SELECT name FROM item ORDER BY id)", "Shop"));
             }
         }
@@ -193,7 +182,7 @@ namespace evvoNo.Tests
 
                 Run("/restoredb", @"C:\Data\Shop.bak", "/rl", @"C:\Data\Shop2.trn", "/rl", @"C:\Data\Shop1.trn", "/server", server.Name, "/database", "Shop");
 
-                Assert.Equal("RESTORING", Status(server, "Shop"));
+                Assert.Equal("RESTORING", server.Property("Shop", "Status"));
                 using (SQLServerUtility sql = new SQLServerUtility(server.Name))
                 {
                     SqlException error = Assert.Throws<SqlException>(() => sql.RestoreLogNoRecovery("Shop", @"C:\Data\Shop2.trn"));
@@ -207,7 +196,7 @@ namespace evvoNo.Tests
         {
             using (StandIn server = new StandIn())
             {
-                Attach(server, "Shop");
+                server.Attach("Shop");
                 server.Scalar("WITH RECURSIVE n(v) AS (SELECT 1 UNION ALL SELECT v + 1 FROM n WHERE v < 20) INSERT INTO item SELECT v, zeroblob(100000) FROM n", "Shop");
                 server.Scalar("DELETE FROM item", "Shop");
                 long before = new FileInfo(server.Local(@"C:\Data\Shop.mdf")).Length;
@@ -223,7 +212,7 @@ namespace evvoNo.Tests
         {
             using (StandIn server = new StandIn())
             {
-                Attach(server, "Shop");
+                server.Attach("Shop");
                 string script = Path.Combine(server.Root, "script.sql");
                 File.WriteAllText(script, "CREATE TABLE price (id int, value int)\r\nGO\r\nINSERT INTO price VALUES (1, 5)\r\nGO\r\n");
 
@@ -238,7 +227,7 @@ namespace evvoNo.Tests
         {
             using (StandIn server = new StandIn())
             {
-                Attach(server, "Shop");
+                server.Attach("Shop");
                 string script = Path.Combine(server.Root, "script.sql");
                 File.WriteAllText(script, "CREATE TABLE price (id int)\r\nGO\r\nINSERT INTO nowhere VALUES (1)\r\nGO\r\n");
 
@@ -253,14 +242,14 @@ namespace evvoNo.Tests
         {
             using (StandIn server = new StandIn())
             {
-                Attach(server, "Shop");
+                server.Attach("Shop");
                 using (SqlConnection user = server.Open("Shop"))
                 {
                     Assert.True(Run("/server", server.Name, "/database", "Shop", "/detach", "/backupdb", @"C:\Data\Shop.bak", "/disconnectdb"));
                 }
 
                 Assert.True(File.Exists(server.Local(@"C:\Data\Shop.bak")));
-                Assert.Equal(DBNull.Value, Status(server, "Shop"));
+                Assert.Equal(DBNull.Value, server.Property("Shop", "Status"));
             }
         }
 
@@ -271,7 +260,7 @@ namespace evvoNo.Tests
             {
                 Assert.False(Run("/attach", "/server", server.Name, "/database", "Shop", "/mdfpath", @"C:\Data\Missing.mdf"));
 
-                Assert.Equal(DBNull.Value, Status(server, "Shop"));
+                Assert.Equal(DBNull.Value, server.Property("Shop", "Status"));
             }
         }
 
@@ -280,12 +269,12 @@ namespace evvoNo.Tests
         {
             using (StandIn server = new StandIn())
             {
-                Attach(server, "Shop");
+                server.Attach("Shop");
 
                 Assert.False(Run("/backupdb", @"C:\Data\Shop.bak", "/detach", "/server", server.Name));
 
                 Assert.False(File.Exists(server.Local(@"C:\Data\Shop.bak")));
-                Assert.Equal("ONLINE", Status(server, "Shop"));
+                Assert.Equal("ONLINE", server.Property("Shop", "Status"));
             }
         }
     }

@@ -14,17 +14,6 @@ namespace evvoNo.Tests
     /// </summary>
     public class MainWindowTests
     {
-        static void Attach(StandIn server, string database)
-        {
-            server.Scalar(string.Format("EXEC sp_attach_db N'{0}', N'{1}'", database, server.NewDataFile(database)));
-            server.Scalar("CREATE TABLE item (id int PRIMARY KEY, name nvarchar(50))", database);
-        }
-
-        static object Property(StandIn server, string database, string property)
-        {
-            return server.Scalar(string.Format("SELECT DATABASEPROPERTYEX(N'{0}', '{1}')", database, property));
-        }
-
         static MainForm Connected(StandIn server, string database)
         {
             MainForm form = Window.Open();
@@ -92,7 +81,7 @@ namespace evvoNo.Tests
         {
             using (StandIn server = new StandIn())
             {
-                Attach(server, "Shop");
+                server.Attach("Shop");
                 using (MainForm form = Connected(server, "Shop"))
                 {
                     ComboBox databases = Window.Get<ComboBox>(form, "databaseComboBox");
@@ -114,7 +103,7 @@ namespace evvoNo.Tests
         {
             using (StandIn server = new StandIn())
             {
-                Attach(server, "Shop");
+                server.Attach("Shop");
                 using (MainForm form = Window.Open())
                 {
                     Window.Connect(form, server.Name);
@@ -164,7 +153,7 @@ namespace evvoNo.Tests
                     Assert.Contains("Attached!", dialogs.Texts[1]);
                 }
 
-                Assert.Equal("ONLINE", Property(server, "Shop", "Status"));
+                Assert.Equal("ONLINE", server.Property("Shop", "Status"));
                 Assert.Equal("Shop", Window.Get<ComboBox>(form, "databaseComboBox").Items[0]);
             }
         }
@@ -174,7 +163,7 @@ namespace evvoNo.Tests
         {
             using (StandIn server = new StandIn())
             {
-                Attach(server, "Shop");
+                server.Attach("Shop");
                 using (SqlConnection user = server.Open("Shop"))
                 using (MainForm form = Connected(server, "Shop"))
                 using (Dialogs dialogs = new Dialogs(Dialogs.Agree))
@@ -185,7 +174,7 @@ namespace evvoNo.Tests
                     Window.Click(form, "btnDetach");
 
                     Assert.Contains("Detach the database?", dialogs.Texts[1]);
-                    Assert.Equal(DBNull.Value, Property(server, "Shop", "Status"));
+                    Assert.Equal(DBNull.Value, server.Property("Shop", "Status"));
                 }
             }
         }
@@ -227,7 +216,7 @@ namespace evvoNo.Tests
         {
             using (StandIn server = new StandIn())
             {
-                Attach(server, "Shop");
+                server.Attach("Shop");
                 using (MainForm form = Connected(server, "Shop"))
                 using (Dialogs dialogs = new Dialogs(LastLog(false)))
                 {
@@ -237,12 +226,12 @@ namespace evvoNo.Tests
                     server.Scalar("INSERT INTO item VALUES (2, N'milk')", "Shop");
 
                     BackupTo(form, @"C:\Data\Shop.bak", "btnBackupRestoreData");
-                    Assert.Equal("RESTORING", Property(server, "Shop", "Status"));
+                    Assert.Equal("RESTORING", server.Property("Shop", "Status"));
                     BackupTo(form, @"C:\Data\Shop1.trn", "btnBackupRestoreLog");
 
                     Assert.Contains("Database was restored", dialogs.Texts[dialogs.Texts.Count - 1]);
                 }
-                Assert.Equal("ONLINE", Property(server, "Shop", "Status"));
+                Assert.Equal("ONLINE", server.Property("Shop", "Status"));
                 Assert.Equal("tea", server.Scalar("SELECT group_concat(name) FROM item", "Shop"));
                 Assert.Equal(new[] { @"C:\Data\Shop.bak", @"C:\Data\Shop1.trn" }, Items(Settings.Default.BackupFileNames));
             }
@@ -253,7 +242,7 @@ namespace evvoNo.Tests
         {
             using (StandIn server = new StandIn())
             {
-                Attach(server, "Shop");
+                server.Attach("Shop");
                 server.Scalar(@"BACKUP DATABASE Shop TO DISK = N'C:\Data\Shop.bak'");
                 server.Scalar("INSERT INTO item VALUES (1, N'tea')", "Shop");
                 server.Scalar(@"BACKUP LOG Shop TO DISK = N'C:\Data\Shop1.trn'");
@@ -267,7 +256,7 @@ namespace evvoNo.Tests
 
                     Assert.Contains("ATTENTION: Restore log file in the order they were created.", dialogs.Texts[dialogs.Texts.Count - 1]);
                 }
-                Assert.Equal("RESTORING", Property(server, "Shop", "Status"));
+                Assert.Equal("RESTORING", server.Property("Shop", "Status"));
             }
         }
 
@@ -276,7 +265,7 @@ namespace evvoNo.Tests
         {
             using (StandIn server = new StandIn())
             {
-                Attach(server, "Shop");
+                server.Attach("Shop");
                 string script = Path.Combine(server.Root, "prices.sql");
                 File.WriteAllText(script, "CREATE TABLE price (id int, value int)\r\nGO\r\nINSERT INTO price VALUES (1, 5)\r\ngo -- done\r\n");
                 using (MainForm form = Connected(server, "Shop"))
@@ -297,7 +286,7 @@ namespace evvoNo.Tests
         {
             using (StandIn server = new StandIn())
             {
-                Attach(server, "Shop");
+                server.Attach("Shop");
                 string script = Path.Combine(server.Root, "prices.sql");
                 File.WriteAllText(script, "CREATE TABLE price (id int)\r\nGO\r\nINSERT INTO nowhere VALUES (1)\r\nGO\r\n");
                 using (MainForm form = Connected(server, "Shop"))
@@ -317,7 +306,7 @@ namespace evvoNo.Tests
         {
             using (StandIn server = new StandIn())
             {
-                Attach(server, "Shop");
+                server.Attach("Shop");
                 server.Scalar("WITH RECURSIVE n(v) AS (SELECT 1 UNION ALL SELECT v + 1 FROM n WHERE v < 20) INSERT INTO item SELECT v, zeroblob(100000) FROM n", "Shop");
                 server.Scalar("DELETE FROM item", "Shop");
                 long before = new FileInfo(server.Local(@"C:\Data\Shop.mdf")).Length;
@@ -328,7 +317,7 @@ namespace evvoNo.Tests
                     Window.Show(recovery);
                     recovery.SelectedItem = "SIMPLE";
 
-                    Assert.Equal("SIMPLE", Property(server, "Shop", "Recovery"));
+                    Assert.Equal("SIMPLE", server.Property("Shop", "Recovery"));
                     Assert.False(Window.Get<Button>(form, "btnBackupLog").Enabled);
 
                     Window.Click(form, "btnShrink");
@@ -385,7 +374,7 @@ namespace evvoNo.Tests
         {
             using (StandIn server = new StandIn())
             {
-                Attach(server, "Shop");
+                server.Attach("Shop");
                 using (MainForm form = Connected(server, "Shop"))
                 {
                     form.Location = new System.Drawing.Point(210, 140);

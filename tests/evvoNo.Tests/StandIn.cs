@@ -57,6 +57,20 @@ namespace evvoNo.Tests
             return path;
         }
 
+        /// <summary>
+        /// Attaches a new empty database with a table item (id, name).
+        /// </summary>
+        public void Attach(string database)
+        {
+            Scalar(string.Format("EXEC sp_attach_db N'{0}', N'{1}'", database, NewDataFile(database)));
+            Scalar("CREATE TABLE item (id int PRIMARY KEY, name nvarchar(50))", database);
+        }
+
+        public object Property(string database, string property)
+        {
+            return Scalar(string.Format("SELECT DATABASEPROPERTYEX(N'{0}', '{1}')", database, property));
+        }
+
         public object Scalar(string sql, string database = "master")
         {
             using (SqlConnection connection = Open(database))
