@@ -307,9 +307,7 @@ namespace evvoNo.Tests
             using (StandIn server = new StandIn())
             {
                 server.Attach("Shop");
-                server.Scalar("WITH RECURSIVE n(v) AS (SELECT 1 UNION ALL SELECT v + 1 FROM n WHERE v < 20) INSERT INTO item SELECT v, zeroblob(100000) FROM n", "Shop");
-                server.Scalar("DELETE FROM item", "Shop");
-                long before = new FileInfo(server.Local(@"C:\Data\Shop.mdf")).Length;
+                long before = server.LeaveFreeSpace("Shop");
                 using (MainForm form = Connected(server, "Shop"))
                 using (Dialogs dialogs = new Dialogs(Dialogs.Agree))
                 {

@@ -66,6 +66,16 @@ namespace evvoNo.Tests
             Scalar("CREATE TABLE item (id int PRIMARY KEY, name nvarchar(50))", database);
         }
 
+        /// <summary>
+        /// Fills the database's table item with 2 MB and empties it again; returns the data file's size.
+        /// </summary>
+        public long LeaveFreeSpace(string database)
+        {
+            Scalar("WITH RECURSIVE n(v) AS (SELECT 1 UNION ALL SELECT v + 1 FROM n WHERE v < 20) INSERT INTO item SELECT v, zeroblob(100000) FROM n", database);
+            Scalar("DELETE FROM item", database);
+            return new FileInfo(Local(@"C:\Data\" + database + ".mdf")).Length;
+        }
+
         public object Property(string database, string property)
         {
             return Scalar(string.Format("SELECT DATABASEPROPERTYEX(N'{0}', '{1}')", database, property));
