@@ -585,26 +585,20 @@ class Session(socketserver.BaseRequestHandler):
 
     def run_sql(self, text):
         conn = self.database_conn()
-        sql = re.sub(r"(?<![\w'])[Nn]'", "'", text)
         own = self.tran is None
         if own:
             conn.execute('BEGIN')
         results = []
         try:
-            pending = ''
-            for line in sql.splitlines(True) + [';']:
-                pending += line
-                if sqlite3.complete_statement(pending):
-                    if pending.strip(' \t\r\n;'):
-                        cursor = conn.execute(pending)
-                        if cursor.description:
-                            results.append(self.rows_of(cursor))
-                    pending = ''
+            for statement in split_sql(text):
+                cursor = conn.execute(statement)
+                if cursor.description:
+                    results.append(self.rows_of(cursor))
         except sqlite3.Error as e:
             if own:
                 conn.execute('ROLLBACK')
             raise SqlError(*sqlite_error(str(e)))
-        if not re.match(r'\s*select\b', sql, re.IGNORECASE):
+        if not re.match(r'\s*select\b', text, re.IGNORECASE):
             self.tran_batches.append(text)
         if own:
             self.commit()
