@@ -17,6 +17,7 @@ namespace evvoNo.Properties
 
         public Settings()
         {
+            this.SettingsSaving += this.SettingsSavingEventHandler;
         }
 
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
@@ -87,6 +88,9 @@ namespace evvoNo.Properties
 
         private void SettingsSavingEventHandler(object sender, global::System.ComponentModel.CancelEventArgs e)
         {
+            // Lists changed in place are assigned again: Mono serializes a setting anew only when it is assigned.
+            this.BackupFileNames = this.BackupFileNames;
+            this.ScriptFileNames = this.ScriptFileNames;
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using evvoNo.Properties;
 using Xunit;
 
 namespace evvoNo.Tests
@@ -233,7 +232,6 @@ namespace evvoNo.Tests
                 }
                 Assert.Equal("ONLINE", server.Property("Shop", "Status"));
                 Assert.Equal("tea", server.Scalar("SELECT group_concat(name) FROM item", "Shop"));
-                Assert.Equal(new[] { @"C:\Data\Shop.bak", @"C:\Data\Shop1.trn" }, Items(Settings.Default.BackupFileNames));
             }
         }
 
@@ -277,7 +275,6 @@ namespace evvoNo.Tests
                     Assert.Contains("Execution status: OK", dialogs.Texts[0]);
                 }
                 Assert.Equal(5L, server.Scalar("SELECT value FROM price", "Shop"));
-                Assert.Equal(new[] { script }, Items(Settings.Default.ScriptFileNames));
             }
         }
 
@@ -368,13 +365,19 @@ namespace evvoNo.Tests
         }
 
         [Fact]
-        public void PositionServersAndDatabaseSurviveARestart()
+        public void PositionServersDatabaseAndFileNamesSurviveARestart()
         {
             using (StandIn server = new StandIn())
             {
                 server.Attach("Shop");
+                string script = Path.Combine(server.Root, "count.sql");
+                File.WriteAllText(script, "SELECT COUNT(*) FROM item\r\n");
                 using (MainForm form = Connected(server, "Shop"))
+                using (new Dialogs(Dialogs.Agree))
                 {
+                    BackupTo(form, @"C:\Data\Shop.bak", "btnBackupData");
+                    Window.Get<ComboBox>(form, "scriptComboBox").Text = script;
+                    Window.Click(form, "btnRunScript");
                     form.Location = new System.Drawing.Point(210, 140);
                     form.Close();
                 }
@@ -386,6 +389,8 @@ namespace evvoNo.Tests
                     Assert.StartsWith("Detected:", Window.Get<Label>(form, "infoLabel").Text);
                     Assert.Equal("Shop", Window.Get<ComboBox>(form, "databaseComboBox").Text);
                     Assert.True(Window.Get<Button>(form, "btnDetach").Enabled);
+                    Assert.Equal(new[] { @"C:\Data\Shop.bak" }, Items(Window.Get<ComboBox>(form, "backupFileComboBox").Items));
+                    Assert.Equal(new[] { script }, Items(Window.Get<ComboBox>(form, "scriptComboBox").Items));
                 }
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using evvoNo.Properties;
@@ -6,15 +7,22 @@ using evvoNo.Properties;
 namespace evvoNo.Tests
 {
     /// <summary>
-    /// The main window as Program.Main opens it behind the licence check, with fresh user settings
-    /// and the update server pointed at this machine (nothing answers there), and a user's input:
-    /// typing, Enter, clicks, links and dropped files raise the control's own events.
+    /// The main window as Program.Main opens it behind the licence check, for a new user (no user
+    /// settings saved yet) and with the update server pointed at this machine (nothing answers there),
+    /// and a user's input: typing, Enter, clicks, links and dropped files raise the control's own events.
     /// </summary>
     static class Window
     {
         public static MainForm Open(string updateServer = "http://127.0.0.1:9/")
         {
-            Settings.Default.Reset();
+            string data = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            foreach (string company in Directory.GetDirectories(Directory.CreateDirectory(data).FullName))
+            {
+                foreach (string saved in Directory.GetDirectories(company, typeof(Window).Assembly.GetName().Name + "_*"))
+                {
+                    Directory.Delete(saved, true);
+                }
+            }
             return Restart(updateServer);
         }
 
