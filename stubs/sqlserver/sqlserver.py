@@ -145,42 +145,12 @@ class Reader(object):
                 self.pos += total
 
     def param_value(self):
-        """Reads one RPC parameter's TYPE_INFO and value."""
+        """Reads one RPC parameter's TYPE_INFO and value: nvarchar, the type SqlClient sends for evvoNo's text."""
         kind = self.unpack('<B')
-        if kind in (0xE7, 0xEF, 0xA7, 0xAF, 0xA5, 0xAD):
-            size = self.unpack('<H')
-            if kind in (0xE7, 0xEF, 0xA7, 0xAF):
-                self.take(5)
-            if size == 0xFFFF:
-                total = self.unpack('<Q')
-                if total == 0xFFFFFFFFFFFFFFFF:
-                    return None
-                data = b''
-                while True:
-                    length = self.unpack('<I')
-                    if length == 0:
-                        break
-                    data += self.take(length)
-            else:
-                length = self.unpack('<H')
-                if length == 0xFFFF:
-                    return None
-                data = self.take(length)
-            if kind in (0xE7, 0xEF):
-                return data.decode('utf-16-le')
-            return data.decode('latin-1') if kind in (0xA7, 0xAF) else data
-        if kind in (0x26, 0x68, 0x6D):
-            self.take(1)
-            length = self.unpack('<B')
-            data = self.take(length)
-            if not length:
-                return None
-            if kind == 0x6D:
-                return struct.unpack('<d' if length == 8 else '<f', data)[0]
-            return int.from_bytes(data, 'little', signed=True)
-        fixed = {0x30: 1, 0x32: 1, 0x34: 2, 0x38: 4, 0x7F: 8}
-        if kind in fixed:
-            return int.from_bytes(self.take(fixed[kind]), 'little', signed=True)
+        if kind == 0xE7:
+            self.take(7)  # maximum length and collation
+            length = self.unpack('<H')
+            return None if length == 0xFFFF else self.take(length).decode('utf-16-le')
         raise SqlError(8016, 'The incoming tabular data stream (TDS) remote procedure call (RPC) protocol stream is incorrect. '
                              'Parameter type 0x%02X is not supported here.' % kind)
 
@@ -346,6 +316,14 @@ class Server(object):
             raise SqlError(15010, "The database '%s' does not exist. Supply a valid database name. "
                                   "To see available databases, use sys.databases." % name)
         return None, None
+
+    def user_of(self, path, other_than=None):
+        """The database, other than the one named, whose data or log file is that path (compared as Windows does)."""
+        for name, info in self.catalog['databases'].items():
+            if name != other_than and path and self.disk.local(path).lower() in (self.disk.local(info['data']).lower(),
+                                                                                 self.disk.local(info['log']).lower()):
+                return name
+        return None
 
     def users(self, name):
         return [s for s in self.sessions.values() if s.db.lower() == name.lower()]
@@ -588,17 +566,18 @@ class Session(socketserver.BaseRequestHandler):
         own = self.tran is None
         if own:
             conn.execute('BEGIN')
-        results = []
+        results, writes = [], False
         try:
-            for statement in split_sql(text):
-                cursor = conn.execute(statement)
+            for cursor in statements(conn, text):
                 if cursor.description:
                     results.append(self.rows_of(cursor))
+                else:
+                    writes = True
         except sqlite3.Error as e:
             if own:
                 conn.execute('ROLLBACK')
             raise SqlError(*sqlite_error(str(e)))
-        if not re.match(r'\s*select\b', text, re.IGNORECASE):
+        if writes:
             self.tran_batches.append(text)
         if own:
             self.commit()
@@ -655,8 +634,7 @@ def s_version(session, params):
 
 
 def s_serverproperty(session, params, name):
-    values = {'productlevel': 'RTM', 'edition': 'Express Edition', 'productversion': '9.00.1399.06',
-              'servername': session.server_.name, 'machinename': session.server_.host}
+    values = {'productlevel': 'RTM', 'edition': 'Express Edition'}
     return [([('', 'str')], [(values.get(name.lower()),)])]
 
 
@@ -733,9 +711,10 @@ def s_attach(session, params, name, data, log=None):
             raise missing_file(path)
     if not sqlite_file(server.disk.local(data)):
         raise SqlError(5172, "The header for file '%s' is not a valid database file header." % data)
-    for other in server.catalog['databases'].values():
-        if server.disk.local(other['data']) == server.disk.local(data):
-            raise SqlError(5120, 'Unable to open the physical file "%s". The file is in use by another database.' % data)
+    for path in (data, log):
+        if server.user_of(path):
+            raise SqlError(5120, 'Unable to open the physical file "%s". Operating system error 32: "32(The process cannot access '
+                                 'the file because it is being used by another process.)".' % path)
     messages = b''
     conn = sqlite3.connect(server.disk.local(data))
     lsn, recovery = conn.execute('PRAGMA user_version').fetchone()[0], conn.execute('PRAGMA application_id').fetchone()[0]
@@ -830,13 +809,6 @@ def s_backup_log(session, params, name, path):
     return []
 
 
-def s_truncate_log(session, params, name):
-    server = session.server_
-    name, info = server.database(unquote(name))
-    write_log(server.disk.local(info['log']), file_lsn(server.disk.local(info['data'])))
-    return []
-
-
 def s_restore_db(session, params, name, path, options):
     server = session.server_
     name, path, options = unquote(name), unquote(path), (options or '').upper()
@@ -845,6 +817,12 @@ def s_restore_db(session, params, name, path, options):
         raise SqlError(3241, "The media family on device '%s' is incorrectly formed. SQL Server cannot process this media family." % path,
                        more=terminating('RESTORE DATABASE'))
     existing, info = server.database(name, 0)
+    for logical, file in ((header['database'], (info or header)['data']), (header['database'] + '_log', (info or header)['log'])):
+        user = server.user_of(file, other_than=existing)
+        if user:
+            raise SqlError(1834, "The file '%s' cannot be overwritten.  It is being used by database '%s'." % (file, user),
+                           more=[(3156, "File '%s' cannot be restored to '%s'. Use WITH MOVE to identify a valid location for the file."
+                                  % (logical, file), 16)] + terminating('RESTORE DATABASE'))
     if existing:
         if server.users(existing):
             raise SqlError(3101, 'Exclusive access could not be obtained because the database is in use.', more=terminating('RESTORE DATABASE'))
@@ -896,8 +874,8 @@ def s_restore_log(session, params, name, path, options):
     for line in body.decode().splitlines():
         record = json.loads(line)
         if record['lsn'] > lsn:
-            for statement in split_sql(record['sql']):
-                conn.execute(statement)
+            for _ in statements(conn, record['sql']):
+                pass
     set_file_header(conn, header['last_lsn'])
     conn.execute('COMMIT')
     conn.close()
@@ -907,15 +885,29 @@ def s_restore_log(session, params, name, path, options):
     return []
 
 
-def split_sql(text):
-    sql, pending, statements = re.sub(r"(?<![\w'])[Nn]'", "'", text), '', []
-    for line in sql.splitlines(True) + [';']:
-        pending += line
-        if sqlite3.complete_statement(pending):
-            if pending.strip(' \t\r\n;'):
-                statements.append(pending)
-            pending = ''
-    return statements
+STATEMENT_START = re.compile(r"(?<=;)|\b(?=(?:select|insert|update|delete|create|drop|alter|with)\b)", re.IGNORECASE)
+
+
+def statements(conn, text):
+    """Runs a T-SQL batch in SQLite one statement at a time and yields each cursor. A statement ends
+    at a semicolon or where another begins: the first place before which SQLite compiles the text.
+    N'...' literals lose their N, and (max) sizes go; the text inside literals stays as it is."""
+    sql = re.sub(r"('(?:[^']|'')*')|(?<!\w)N(?=')|\(\s*max\s*\)", r'\1', text, flags=re.IGNORECASE)
+    start = 0
+    for match in list(STATEMENT_START.finditer(sql)) + [None]:
+        end = match.start() if match else len(sql)
+        piece = sql[start:end]
+        if piece.strip(' \t\r\n;') and (match is None or compiles(conn, piece)):
+            yield conn.execute(piece)
+            start = end
+
+
+def compiles(conn, piece):
+    try:
+        conn.execute('EXPLAIN ' + piece)
+    except sqlite3.Error as e:
+        return not re.search(r'syntax error|incomplete input|unrecognized token', str(e))
+    return True
 
 
 def s_propertyex(session, params, name, prop):
@@ -960,15 +952,13 @@ def s_fixeddrives(session, params):
     return [([('drive', 'str'), ('MB free', 'int')], rows)]
 
 
-def s_dirtree(session, params, path, depth, files):
-    path = params.get(path.lower()) if path.startswith('@') else unquote(re.sub(r"^N?'|'$", '', path))
+def s_dirtree(session, params, path):
+    path = params.get(path.lower())
     local = session.server_.disk.local(path)
     rows = []
     if path and os.path.isdir(local):
         for entry in sorted(os.listdir(local), key=str.lower):
-            is_file = os.path.isfile(os.path.join(local, entry))
-            if int(files) or not is_file:
-                rows.append((entry, 1, int(is_file)))
+            rows.append((entry, 1, int(os.path.isfile(os.path.join(local, entry)))))
     return [([('subdirectory', 'str'), ('depth', 'int'), ('file', 'int')], rows)]
 
 
@@ -984,7 +974,6 @@ def s_use(session, params, name):
     return [envchange(1, b_varchar(name), b_varchar(old)) + message_token(0xAB, 5701, "Changed database context to '%s'." % name, 0, server.name)]
 
 
-S = r"N?'(?:[^']|'')*'"
 STR = r"N?'((?:[^']|'')*)'"
 NAME = r"\[?([^\]\s]+)\]?"
 SYSDB = r"(?:master\.\.|master\.dbo\.)?"
@@ -1007,14 +996,13 @@ STATEMENTS = [
     (EXEC + r"sp_detach_db " + STR + r"(?:\s?,\s?" + STR + ")?$", s_detach),
     (r"backup database " + NAME + r" to disk\s?=\s?" + STR + "$", s_backup_db),
     (r"backup log " + NAME + r" to disk\s?=\s?" + STR + "$", s_backup_log),
-    (r"backup log " + NAME + r" with truncate_only$", s_truncate_log),
     (r"restore database " + NAME + r" from disk\s?=\s?" + STR + WITH + "$", s_restore_db),
     (r"restore log " + NAME + r" from disk\s?=\s?" + STR + WITH + "$", s_restore_log),
     (r"select databasepropertyex\s?\(\s?" + STR + r"\s?,\s?'(\w+)'\s?\)$", s_propertyex),
     (r"alter database " + NAME + r" set recovery (full|bulk_logged|simple)$", s_set_recovery),
     (r"dbcc shrinkdatabase\s?\(\s?" + STR + r"\s?\)$", s_shrink),
     (EXEC + r"xp_fixeddrives$", s_fixeddrives),
-    (EXEC + r"xp_dirtree (@\w+|" + S + r")\s?,\s?(\d+)\s?,\s?(\d+)$", s_dirtree),
+    (EXEC + r"xp_dirtree (@\w+)\s?,\s?1\s?,\s?1$", s_dirtree),
     (r"use \[?([^\]]+)\]?$", s_use),
 ]
 
@@ -1029,7 +1017,7 @@ def browser(stand_in, udp):
     while True:
         request, client = udp.recvfrom(4096)
         asked = request[1:].split(b'\x00')[0].decode('latin-1').upper()
-        if request[:1] in (b'\x02', b'\x03') or (request[:1] == b'\x04' and asked == stand_in.instance):
+        if request[:1] == b'\x03' or (request[:1] == b'\x04' and asked == stand_in.instance):
             udp.sendto(struct.pack('<BH', 0x05, len(answer)) + answer, client)
 
 

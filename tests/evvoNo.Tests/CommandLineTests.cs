@@ -124,8 +124,9 @@ namespace evvoNo.Tests
                 Assert.True(Run("/backupdb", @"C:\Data\Shop.bak", "/server", server.Name, "/database", "Shop"));
 
                 Assert.True(File.Exists(server.Local(@"C:\Data\Shop.bak")));
-                server.Scalar(@"RESTORE DATABASE Copy FROM DISK = N'C:\Data\Shop.bak'");
-                Assert.Equal("tea", server.Scalar("SELECT name FROM item", "Copy"));
+                server.Scalar("DELETE FROM item", "Shop");
+                server.Scalar(@"RESTORE DATABASE Shop FROM DISK = N'C:\Data\Shop.bak'");
+                Assert.Equal("tea", server.Scalar("SELECT name FROM item", "Shop"));
             }
         }
 
@@ -212,11 +213,11 @@ namespace evvoNo.Tests
             {
                 server.Attach("Shop");
                 string script = Path.Combine(server.Root, "script.sql");
-                File.WriteAllText(script, "CREATE TABLE price (id int, value int)\r\nGO\r\nINSERT INTO price VALUES (1, 5)\r\nGO\r\n");
+                File.WriteAllText(script, "CREATE TABLE price (id int, value int)\r\nGO\r\nINSERT INTO price VALUES (1, 5)\r\nINSERT INTO price VALUES (2, 7)\r\nGO\r\n");
 
                 Assert.True(Run("/runsql", script, "/server", server.Name, "/database", "Shop"));
 
-                Assert.Equal(5L, server.Scalar("SELECT value FROM price", "Shop"));
+                Assert.Equal(12L, server.Scalar("SELECT SUM(value) FROM price", "Shop"));
             }
         }
 

@@ -158,6 +158,26 @@ namespace evvoNo.Tests
         }
 
         [Fact]
+        public void AttachShowsTheRefusalOfALogFileThatAnotherDatabaseUses()
+        {
+            using (StandIn server = new StandIn())
+            {
+                server.Attach("Shop");
+                string stock = server.NewDataFile("Stock");
+                using (MainForm form = Connected(server, "Shop"))
+                using (Dialogs dialogs = new Dialogs(Dialogs.Agree))
+                {
+                    Window.Type(Window.Get<ComboBox>(form, "databaseComboBox"), "Stock");
+                    Window.Get<TextBox>(form, "attachDataTextBox").Text = stock;
+                    Window.Click(form, "btnAttach");
+
+                    Assert.Contains(@"Unable to open the physical file ""C:\Data\Shop_log.ldf"".", Assert.Single(dialogs.Texts));
+                }
+                Assert.Equal(DBNull.Value, server.Property("Stock", "Status"));
+            }
+        }
+
+        [Fact]
         public void DisconnectAndDetachEndTheSessionsAndRemoveTheDatabase()
         {
             using (StandIn server = new StandIn())
