@@ -9,10 +9,16 @@ namespace evvoNo
     /// </summary>
     public partial class ServerListForm : Form
     {
+        #region Constructor
+
         public ServerListForm()
         {
             InitializeComponent();
         }
+
+        #endregion
+
+        #region Public properties
 
         /// <summary>
         /// The chosen server name.
@@ -21,6 +27,8 @@ namespace evvoNo
         {
             get { return (string)serverListBox.SelectedItem; }
         }
+
+        #endregion
 
         #region Events handler
 
@@ -60,6 +68,8 @@ namespace evvoNo
 
         #endregion
 
+        #region Private Methods
+
         private void AddServers(string[] servers)
         {
             foreach (string server in servers)
@@ -70,5 +80,7 @@ namespace evvoNo
                 }
             }
         }
+
+        #endregion
     }
 }

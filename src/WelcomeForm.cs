@@ -10,22 +10,51 @@ namespace evvoNo
     /// </summary>
     public partial class WelcomeForm : Form
     {
-        #region Public properties
+        #region Private Fields
 
-        public LicProtectorEasyGo251 Protector { get; set; }
-
-        public string ModuleName { get; set; }
-
-        internal CommandLineScenario Scenario { get; set; }
-
-        public string ErrorMessage { get; set; }
+        LicProtectorEasyGo251 protector;
+        string moduleName;
+        CommandLineScenario scenario;
+        string errorMessage;
 
         #endregion
+
+        #region Public properties
+
+        public LicProtectorEasyGo251 Protector
+        {
+            get { return protector; }
+            set { protector = value; }
+        }
+
+        public string ModuleName
+        {
+            get { return moduleName; }
+            set { moduleName = value; }
+        }
+
+        internal CommandLineScenario Scenario
+        {
+            get { return scenario; }
+            set { scenario = value; }
+        }
+
+        public string ErrorMessage
+        {
+            get { return errorMessage; }
+            set { errorMessage = value; }
+        }
+
+        #endregion
+
+        #region Constructor
 
         public WelcomeForm()
         {
             InitializeComponent();
         }
+
+        #endregion
 
         #region Events handler
 

@@ -982,7 +982,7 @@ WITH = r"(\s+with\s+[\w\s,]+)?"
 STATEMENTS = [
     (r"select @@version$", s_version),
     (r"select serverproperty\s?\(\s?'(\w+)'\s?\)$", s_serverproperty),
-    (r"select name from (?:master\.\.sysdatabases|sys\.databases) order by name$", s_databases),
+    (r"select name from master\.\.sysdatabases order by name$", s_databases),
     (EXEC + r"sp_helpdb " + STR + "$", s_helpdb),
     (r"select sd\.dbid\s?, \(select count\(\*\) from " + SYSDB + r"sysprocesses sp where sd\.dbid\s?=\s?sp\.dbid\) as connections from "
      + SYSDB + r"sysdatabases sd where sd\.\[name\]\s?=\s?" + STR + "$", s_connections),
@@ -990,7 +990,6 @@ STATEMENTS = [
      + r"sysdatabases sd where sd\.\[name\]\s?=\s?" + STR + r"\)$", s_spids),
     (r"kill (\d+)$", s_kill),
     (r"select sd\.dbid from " + SYSDB + r"sysdatabases sd where sd\.\[name\]\s?=\s?" + STR + "$", s_dbid),
-    (r"select database_id as dbid from sys\.databases where name\s?=\s?" + STR + "$", s_dbid),
     (EXEC + r"xp_fileexist " + STR + "$", s_fileexist),
     (EXEC + r"sp_attach_db " + STR + r"\s?,\s?" + STR + r"(?:\s?,\s?" + STR + ")?$", s_attach),
     (EXEC + r"sp_detach_db " + STR + r"(?:\s?,\s?" + STR + ")?$", s_detach),

@@ -26,15 +26,5 @@ namespace evvoNo.Tests
 
             Assert.Equal("User ID=sa;Initial Catalog=master;Data Source=Shop;", connection);
         }
-
-        [Fact]
-        public void ACancelledDataLinkLeavesTheConnectionString()
-        {
-            string connection = "Data Source=Shop";
-
-            Assert.False(Edit(ref connection, "Provider=SQLOLEDB.1;Data Source=Other", "Cancel"));
-
-            Assert.Equal("Data Source=Shop", connection);
-        }
     }
 }

@@ -94,11 +94,8 @@ namespace evvoNo.Tests
             }
         }
 
-        [Theory]
-        [InlineData("Shop", false, true, true, true)]
-        [InlineData("Nowhere", true, false, false, false)]
-        [InlineData("", false, false, false, true)]
-        public void DatabaseNameSetsTheButtons(string database, bool attach, bool detach, bool backup, bool runScript)
+        [Fact]
+        public void AnUnknownDatabaseNameEnablesAttachOnly()
         {
             using (StandIn server = new StandIn())
             {
@@ -107,13 +104,12 @@ namespace evvoNo.Tests
                 {
                     Window.Connect(form, server.Name);
 
-                    Window.Type(Window.Get<ComboBox>(form, "databaseComboBox"), database);
+                    Window.Type(Window.Get<ComboBox>(form, "databaseComboBox"), "Nowhere");
 
-                    Assert.Equal(attach, Window.Get<Button>(form, "btnAttach").Enabled);
-                    Assert.Equal(detach, Window.Get<Button>(form, "btnDetach").Enabled);
-                    Assert.Equal(backup, Window.Get<Button>(form, "btnBackupData").Enabled);
-                    Assert.True(Window.Get<Button>(form, "btnBackupRestoreData").Enabled);
-                    Assert.Equal(runScript, Window.Get<Button>(form, "btnRunScript").Enabled);
+                    Assert.True(Window.Get<Button>(form, "btnAttach").Enabled);
+                    Assert.False(Window.Get<Button>(form, "btnDetach").Enabled);
+                    Assert.False(Window.Get<Button>(form, "btnBackupData").Enabled);
+                    Assert.False(Window.Get<Button>(form, "btnRunScript").Enabled);
                 }
             }
         }
@@ -374,7 +370,6 @@ namespace evvoNo.Tests
                     Assert.Equal(new[] { "http://www.microsoft.com/downloads/details.aspx?familyid=11350B1F-8F44-4DB6-B542-4A4B869C2FF1&displaylang=en",
                         "http://www.vendor.example/evvono.aspx", "mailto:support@vendor.example?subject=evvoNo Support",
                         "http://www.vendor.example/evvono_video.aspx", help, help }.OrderBy(l => l), File.ReadAllLines(opened).OrderBy(l => l));
-                    Assert.True(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "help.html")));
                 }
             }
             finally

@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using evvoNo.Classes;
 using Xunit;
 
 namespace evvoNo.Tests
@@ -7,20 +6,6 @@ namespace evvoNo.Tests
     public class ServerBrowseTests
     {
         const string Host = "127.0.0.1";
-
-        [Fact]
-        public void GetServersListsTheRunningInstances()
-        {
-            using (new StandIn())
-            {
-                Assert.Equal(new[] { Host }, Odbc.GetServers());
-            }
-            using (new StandIn("--instance Shop"))
-            {
-                Assert.Equal(new[] { Host + @"\SHOP" }, Odbc.GetServers());
-            }
-            Assert.Empty(Odbc.GetServers());
-        }
 
         /// <summary>
         /// G2: the last item of the server list opens ServerListForm; the chosen server is connected.

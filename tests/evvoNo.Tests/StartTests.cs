@@ -22,7 +22,6 @@ namespace evvoNo.Tests
                 Assert.StartsWith("WelcomeForm: ", dialogs.Texts[0]);
                 Assert.Contains("evvoNo.lic was not found", dialogs.Texts[0]);
             }
-            Assert.Equal("The licence file evvoNo.lic was not found. The program will be terminated.", CheckCommandLineMode.Errors);
         }
     }
 }

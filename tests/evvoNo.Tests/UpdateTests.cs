@@ -35,10 +35,15 @@ namespace evvoNo.Tests
             return server;
         }
 
-        [Fact]
-        public void ANewerVersionIsDownloadedSwappedAndRestarted()
+        static readonly byte[] Marker = Encoding.ASCII.GetBytes("evvoNo 99");
+
+        /// <summary>
+        /// Starts the main window in a process of its own, from a copy of the tests' folder under root,
+        /// while the update server offers that version and a new evvoNo.exe (the tests' exe and Marker);
+        /// returns the exe's bytes from before.
+        /// </summary>
+        static byte[] StartWithUpdateOffered(string root, string version)
         {
-            string root = Path.Combine(Path.GetTempPath(), "evvono-update-" + Guid.NewGuid().ToString("N"));
             string app = Path.Combine(root, "app"), www = Path.Combine(root, "www");
             Directory.CreateDirectory(app);
             Directory.CreateDirectory(www);
@@ -48,9 +53,8 @@ namespace evvoNo.Tests
             }
             string exe = Path.Combine(app, "evvoNo.Tests.exe");
             byte[] old = File.ReadAllBytes(exe);
-            byte[] marker = Encoding.ASCII.GetBytes("evvoNo 99");
-            File.WriteAllBytes(Path.Combine(www, "evvoNo.exe"), old.Concat(marker).ToArray());
-            File.WriteAllText(Path.Combine(www, "updates.info"), "99.0.0.0");
+            File.WriteAllBytes(Path.Combine(www, "evvoNo.exe"), old.Concat(Marker).ToArray());
+            File.WriteAllText(Path.Combine(www, "updates.info"), version);
             int port = StandIn.FreePort();
             using (Process server = Serve(www, port))
             {
@@ -67,42 +71,50 @@ namespace evvoNo.Tests
                     {
                         System.Threading.Thread.Sleep(100);
                     }
-
-                    Assert.True(File.Exists(exe + ".started"));
-                    Assert.Equal(old, File.ReadAllBytes(exe + ".bak"));
-                    Assert.Equal(marker, File.ReadAllBytes(exe).Skip(old.Length).ToArray());
                 }
                 finally
                 {
                     server.Kill();
-                    Directory.Delete(root, true);
                 }
+            }
+            return old;
+        }
+
+        [Fact]
+        public void ANewerVersionIsDownloadedSwappedAndRestarted()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "evvono-update-" + Guid.NewGuid().ToString("N"));
+            string exe = Path.Combine(root, "app", "evvoNo.Tests.exe");
+            try
+            {
+                byte[] old = StartWithUpdateOffered(root, "99.0.0.0");
+
+                Assert.True(File.Exists(exe + ".started"));
+                Assert.Equal(old, File.ReadAllBytes(exe + ".bak"));
+                Assert.Equal(Marker, File.ReadAllBytes(exe).Skip(old.Length).ToArray());
+            }
+            finally
+            {
+                Directory.Delete(root, true);
             }
         }
 
         [Fact]
-        public void AnEqualVersionStartsWithoutAsking()
+        public void AnEqualVersionIsNotDownloaded()
         {
-            string www = Path.Combine(Path.GetTempPath(), "evvono-www-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(www);
-            File.WriteAllText(Path.Combine(www, "updates.info"), typeof(MainForm).Assembly.GetName().Version.ToString());
-            int port = StandIn.FreePort();
-            using (Process server = Serve(www, port))
+            string root = Path.Combine(Path.GetTempPath(), "evvono-update-" + Guid.NewGuid().ToString("N"));
+            string exe = Path.Combine(root, "app", "evvoNo.Tests.exe");
+            try
             {
-                try
-                {
-                    using (Dialogs dialogs = new Dialogs(Dialogs.Agree))
-                    using (MainForm form = Window.Open(updateServer: "http://127.0.0.1:" + port + "/"))
-                    {
-                        Assert.Empty(dialogs.Texts);
-                        Assert.True(form.Visible);
-                    }
-                }
-                finally
-                {
-                    server.Kill();
-                    Directory.Delete(www, true);
-                }
+                byte[] old = StartWithUpdateOffered(root, typeof(MainForm).Assembly.GetName().Version.ToString());
+
+                Assert.True(File.Exists(exe + ".started"));
+                Assert.False(File.Exists(exe + ".bak"));
+                Assert.Equal(old, File.ReadAllBytes(exe));
+            }
+            finally
+            {
+                Directory.Delete(root, true);
             }
         }
     }
