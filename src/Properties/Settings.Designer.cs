@@ -88,7 +88,7 @@ namespace evvoNo.Properties
 
         private void SettingsSavingEventHandler(object sender, global::System.ComponentModel.CancelEventArgs e)
         {
-            // Lists changed in place are assigned again: Mono serializes a setting anew only when it is assigned.
+            // Lists changed in place are assigned again: Mono does not write a setting that still holds its default value until it is assigned.
             this.BackupFileNames = this.BackupFileNames;
             this.ScriptFileNames = this.ScriptFileNames;
         }
