@@ -609,7 +609,16 @@ namespace evvoNo
 						string OldFileName = String.Format("{0}.bak", Application.ExecutablePath);
 						if (File.Exists(OldFileName)) File.Delete(OldFileName);
 						File.Move(Application.ExecutablePath, OldFileName);
-						File.Move(newFile, Application.ExecutablePath);
+						try
+						{
+							File.Move(newFile, Application.ExecutablePath);
+						}
+						catch
+						{
+							// Puts the running program back, so its file is not left missing.
+							File.Move(OldFileName, Application.ExecutablePath);
+							throw;
+						}
 					}
 					
 					return true;
@@ -1099,7 +1108,10 @@ namespace evvoNo
 				else
 					PrepareDatabasesList();
 			}
-			catch { }
+			catch (Exception ex)
+			{
+				Program.ShowError(ex);
+			}
 			finally
 			{
 				Cursor.Current = Cursors.Default;

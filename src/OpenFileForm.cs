@@ -130,8 +130,9 @@ namespace evvoNo
                     foreach (TreeNode node in this.filesTreeView.Nodes)
                         this.RebuildNode(node, filter);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Program.ShowError(ex);
                 }
                 finally
                 {
@@ -190,7 +191,10 @@ namespace evvoNo
                     }
                 }
             }
-            catch{}
+            catch(Exception ex)
+            {
+                Program.ShowError(ex);
+            }
         }
 
         /// <summary>
@@ -215,8 +219,11 @@ namespace evvoNo
                 if(foundNodes.Length == 0)
                 {
                     // A missing segment leaves the deepest node found selected, or no node if the
-                    // drive itself is missing.
+                    // drive itself is missing. A missing file in a folder that was found (a new file,
+                    // or one the filter hides) keeps its name, which selecting the folder cleared.
                     this.filesTreeView.SelectedNode = currentNode;
+                    if(currentNode != null && currentNode.Level == pathChunk.Length - 2)
+                        this.fileNameTextBox.Text = chunk;
                     break;
                 }
 
@@ -287,7 +294,10 @@ namespace evvoNo
                     Node.Nodes.Add(newNode);
                 }
             }
-            catch{}
+            catch(Exception ex)
+            {
+                Program.ShowError(ex);
+            }
         }
 
         /// <summary>

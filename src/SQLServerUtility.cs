@@ -70,10 +70,11 @@ namespace evvoNo
             }
             catch
             {
-                //try again with the sa user and a blank password
+                //try again with the fallback account of the settings (by default the sa user and a blank password)
                 try
                 {
-                    connection = new SqlConnection(String.Format("Persist Security Info=True;User ID=sa;Password=\"\";Data Source={0};Initial Catalog=master;Connect Timeout={1}", SQLServerName, TimeOut));
+                    connection = new SqlConnection(String.Format("Persist Security Info=True;User ID={2};Password=\"{3}\";Data Source={0};Initial Catalog=master;Connect Timeout={1}", SQLServerName, TimeOut,
+                        Properties.Settings.Default.FallbackUserID, Properties.Settings.Default.FallbackPassword));
 
                     connection.Open();
                 }
@@ -175,6 +176,8 @@ namespace evvoNo
                         return 2000;
                     else if (result == 9)
                         return 2005;
+                    else if (result >= 10 && result <= 17)
+                        return new int[] { 2008, 2012, 2014, 2016, 2017, 2019, 2022, 2025 }[result - 10];
                     else
                         return result;
                 }
@@ -304,10 +307,6 @@ namespace evvoNo
                 reader = cmd.ExecuteReader();
                 return reader.Read();
             }
-            catch
-            {
-                return false;
-            }
             finally
             {
                 if (reader != null)
@@ -339,10 +338,6 @@ namespace evvoNo
                 reader = cmd.ExecuteReader();
                 return reader.Read() && reader[0].ToString().Equals("1", StringComparison.InvariantCultureIgnoreCase);
             }
-            catch
-            {
-                return false;
-            }
             finally
             {
                 if (reader != null)
@@ -363,25 +358,18 @@ namespace evvoNo
 
             cmd.CommandText = String.Format(sqlQueries.GetConnectionCount, DatabaseName);
 
+            SqlDataReader reader = cmd.ExecuteReader();
+
             try
             {
-                SqlDataReader reader = cmd.ExecuteReader();
-
-                try
+                if (reader.Read())
                 {
-                    if (reader.Read())
-                    {
-                        Int32.TryParse(reader["Connections"].ToString(), out count);
-                    }
-                }
-                finally
-                {
-                    reader.Close();
+                    Int32.TryParse(reader["Connections"].ToString(), out count);
                 }
             }
-            catch
+            finally
             {
-                count = 0;
+                reader.Close();
             }
 
             return count;

@@ -8,7 +8,7 @@ namespace evvoNo
      public class ScriptParser
     {
 		const string delimiter = "go";
-		const string nlDelim = "\r\n";
+		const string nlDelim = "\n";
         internal const string cMessage = "Lz1DgfuA1l8B7y25OQFL1xBSDS125C7B1fI3wO1ewki01BdpgY0Yzfvg206mix1cfAYk2ahH3J";
 
 		/// <summary>
@@ -32,7 +32,7 @@ namespace evvoNo
 			StringCollection batches = new StringCollection();
 			int pos = sql.IndexOf(delimiter, 0, StringComparison.OrdinalIgnoreCase);
 			string batch;
-			if(pos == 0)
+			if(pos < 0)
 			{
 				batch = sql.Trim();
 
@@ -46,17 +46,17 @@ namespace evvoNo
 				int delimLen = delimiter.Length;
 				int nlLen = nlDelim.Length;
 				int startpos = 0;
-				while(pos > 0)
+				while(pos >= 0)
 				{
 					bool isDelim = false;
-					int nlPos = sql.LastIndexOf(nlDelim, pos - 1, StringComparison.InvariantCulture);
+					int nlPos = pos > 0 ? sql.LastIndexOf(nlDelim, pos - 1, StringComparison.InvariantCulture) : -1;
 					if(nlPos > 0)
 					{
 						batch = sql.Substring(nlPos + nlLen, pos - nlPos - nlLen);
 					}
 					else
 					{
-						batch = sql.Substring(0, pos - 1);  // go is first within content
+						batch = sql.Substring(0, pos);  // go is first within content
 					}
 
 					if(IsEmptyString(batch))  // if only space between previous and current go 

@@ -27,6 +27,20 @@ namespace evvoNo.Properties
             get { return ((string)(this["UpdateServerPath"])); }
         }
 
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("sa")]
+        public string FallbackUserID
+        {
+            get { return ((string)(this["FallbackUserID"])); }
+        }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string FallbackPassword
+        {
+            get { return ((string)(this["FallbackPassword"])); }
+        }
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("0, 0")]
         public global::System.Drawing.Point MainFormPosition

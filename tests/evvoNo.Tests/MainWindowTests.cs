@@ -62,6 +62,23 @@ namespace evvoNo.Tests
         }
 
         [Fact]
+        public void ConnectSignsInWithTheFallbackAccountOfTheSettings()
+        {
+            using (StandIn server = new StandIn("--sa-password Secret1"))
+            using (MainForm form = Window.Open())
+            using (Dialogs dialogs = new Dialogs(dialog => Dialogs.Press(dialog, "Cancel")))
+            {
+                Environment.SetEnvironmentVariable("NTLM_USER_FILE", Path.Combine(server.Root, "nobody"));
+                Properties.Settings.Default["FallbackPassword"] = "Secret1";
+
+                Window.Connect(form, server.Name);
+
+                Assert.Empty(dialogs.Texts);
+                Assert.StartsWith("Detected:", Window.Get<Label>(form, "infoLabel").Text);
+            }
+        }
+
+        [Fact]
         public void AnUnknownServerIsNotFound()
         {
             using (MainForm form = Window.Open())
@@ -248,6 +265,34 @@ namespace evvoNo.Tests
                 }
                 Assert.Equal("ONLINE", server.Property("Shop", "Status"));
                 Assert.Equal("tea", server.Scalar("SELECT group_concat(name) FROM item", "Shop"));
+            }
+        }
+
+        [Fact]
+        public void ABackupFileNameTypedInTheDialogIsKeptWhenTheFileTypeChanges()
+        {
+            using (StandIn server = new StandIn())
+            {
+                server.Attach("Shop");
+                using (MainForm form = Connected(server, "Shop"))
+                using (new Dialogs(dialog =>
+                {
+                    if (!(dialog is OpenFileForm))
+                    {
+                        return Dialogs.Agree(dialog);
+                    }
+                    TreeView tree = (TreeView)dialog.Controls["filesTreeView"];
+                    tree.Nodes["C:"].Expand();
+                    tree.SelectedNode = tree.Nodes["C:"].Nodes["Data"];
+                    dialog.Controls["fileNameTextBox"].Text = "Shop.bak";
+                    ((ComboBox)dialog.Controls["fileTypeComboBox"]).SelectedIndex = 1;
+                    return Dialogs.Press(dialog, dialog.Controls["btnOk"].Enabled ? "OK" : "Cancel");
+                }))
+                {
+                    Window.Click(form, "btnBackupOpenFile");
+                    Window.Click(form, "btnBackupData");
+                }
+                Assert.True(File.Exists(server.Local(@"C:\Data\Shop.bak")));
             }
         }
 
