@@ -1120,7 +1120,7 @@ namespace evvoNo
 
 		private void btnAttachOpenData_Click(object sender, EventArgs e)
 		{
-			using (OpenFileForm dialog = new OpenFileForm(sqlServerUtility.CloneSqlConnection()))
+			using (OpenFileForm dialog = new OpenFileForm(sqlServerUtility.GetSqlConnection()))
 			{
 				dialog.SetFilter("Database files (*.mdf)|*.mdf|All files (*.*)|*.*");
 				string fileName = attachDataTextBox.Text.Trim();
@@ -1155,7 +1155,7 @@ namespace evvoNo
 
 		private void btnAttachOpenLog_Click(object sender, EventArgs e)
 		{
-			using (OpenFileForm dialog = new OpenFileForm(sqlServerUtility.CloneSqlConnection()))
+			using (OpenFileForm dialog = new OpenFileForm(sqlServerUtility.GetSqlConnection()))
 			{
 				dialog.SetFilter("Log files (*.ldf)|*.ldf|All files (*.*)|*.*");
 				string fileName = attachLogTextBox.Text.Trim();
@@ -1253,7 +1253,7 @@ namespace evvoNo
 
 		private void btnBackupOpenFile_Click(object sender, EventArgs e)
 		{
-			using (OpenFileForm dialog = new OpenFileForm(sqlServerUtility.CloneSqlConnection()))
+			using (OpenFileForm dialog = new OpenFileForm(sqlServerUtility.GetSqlConnection()))
 			{
 				dialog.SetFilter("Backup files (*.bak)|*.bak|All files (*.*)|*.*");
 				string fileName = backupFileComboBox.Text.Trim();

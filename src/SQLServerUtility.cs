@@ -22,7 +22,7 @@ namespace evvoNo
         /// Gets the Sql Connection object in use.
         /// </summary>
         /// <returns>A SqlConnection object.</returns>
-        public SqlConnection CloneSqlConnection()
+        public SqlConnection GetSqlConnection()
         {
             return sqlConnection;
         }
@@ -604,7 +604,7 @@ namespace evvoNo
         /// Truncates the database log.
         /// </summary>
         /// <param name="DatabaseName">The name of the database.</param>
-        public void RestoreLog(String DatabaseName)
+        public void TruncateLog(String DatabaseName)
         {
             SqlCommand cmd = sqlConnection.CreateCommand();
 
