@@ -40,7 +40,7 @@ namespace evvoNo
                 AddServers(Odbc.GetServers());
                 try
                 {
-                    AddServers(Odbc.GetServers1());
+                    AddServers(Odbc.GetServersFromEnumerator());
                 }
                 catch
                 {

@@ -206,7 +206,7 @@ namespace evvoNo.Classes
         /// from the registry and skipping duplicates. Column 0 holds the server name and column 1
         /// the instance name; an empty instance name gives the server name alone.
         /// </summary>
-        public static string[] GetServers1()
+        public static string[] GetServersFromEnumerator()
         {
             DataTable dt = System.Data.Sql.SqlDataSourceEnumerator.Instance.GetDataSources();
             ArrayList serversList = new ArrayList();
