@@ -69,7 +69,7 @@ namespace evvoNo
                 return;
             }
 
-            this.PrepareDrivers();
+            this.PrepareDrives();
             // The drives must be listed first, because the initial path set by SetFileName is
             // found by walking the tree from them.
             this.PrepareFileLocation(this.GetFileName());
@@ -160,7 +160,7 @@ namespace evvoNo
         /// <summary>
         /// Подготовка корневых элементов
         /// </summary>
-        private void PrepareDrivers()
+        private void PrepareDrives()
         {
             try
             {
@@ -175,18 +175,18 @@ namespace evvoNo
                         while(dataReader.Read())
                         {
                             // The first column is taken as the drive letter, "C" becomes "C:".
-                            TreeNode driverNode = new TreeNode(string.Format("{0}:", dataReader[0]));
+                            TreeNode driveNode = new TreeNode(string.Format("{0}:", dataReader[0]));
                             // Name equals Text so that Nodes.Find in PrepareFileLocation can match
                             // path segments, for example "C:" from "C:\Data\x.bak".
-                            driverNode.Name = driverNode.Text;
-                            driverNode.ImageIndex = 0;
-                            driverNode.SelectedImageIndex = 0;
+                            driveNode.Name = driveNode.Text;
+                            driveNode.ImageIndex = 0;
+                            driveNode.SelectedImageIndex = 0;
                             // An empty child stands in so the node shows an expand button.
                             // PrepareExpandNode clears it and loads the real contents on first
                             // expand.
-                            driverNode.Nodes.Add(string.Empty);
+                            driveNode.Nodes.Add(string.Empty);
 
-                            this.filesTreeView.Nodes.Add(driverNode);
+                            this.filesTreeView.Nodes.Add(driveNode);
                         }
                     }
                 }
