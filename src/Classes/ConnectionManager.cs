@@ -27,8 +27,8 @@ namespace evvoNo.Classes
             MSDASC.IDataSourceLocator dsl = new MSDASC.DataLinks();
 
             //判断数据链接是否连接
-            bool bbl = dsl.PromptEdit(ref co);
-            if (bbl)
+            bool accepted = dsl.PromptEdit(ref co);
+            if (accepted)
             {
                 resultConnectionString = conn.ConnectionString;
 
@@ -59,7 +59,7 @@ namespace evvoNo.Classes
                 connectionString = resultConnectionString;
             }
             // False means the dialog was cancelled and connectionString is left unchanged.
-            return bbl;
+            return accepted;
         }
 
         /// <summary>
@@ -81,8 +81,8 @@ namespace evvoNo.Classes
         {
             // Value is everything up to the next ';', so a quoted value holding ';' is cut short;
             // no match gives an empty string.
-            System.Text.RegularExpressions.Match macth = System.Text.RegularExpressions.Regex.Match(connectionString, itemName + "=([^;]+);");
-            return macth.Groups[1].Value;
+            System.Text.RegularExpressions.Match match = System.Text.RegularExpressions.Regex.Match(connectionString, itemName + "=([^;]+);");
+            return match.Groups[1].Value;
         }
 
     }
