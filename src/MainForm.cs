@@ -1055,7 +1055,7 @@ namespace evvoNo
 
 		private void serverComboBox_KeyPress(object sender, KeyPressEventArgs e)
 		{
-			if (e.KeyChar.CompareTo((char)13) == 0)
+			if (e.KeyChar.CompareTo((char)Keys.Enter) == 0)
 			{
 				PrepareSQLServerInfo(serverComboBox.Text);
 				e.Handled = true;
@@ -1081,7 +1081,7 @@ namespace evvoNo
 
 		private void databaseComboBox_KeyPress(object sender, KeyPressEventArgs e)
 		{
-			if (e.KeyChar.CompareTo((char)13) == 0)
+			if (e.KeyChar.CompareTo((char)Keys.Enter) == 0)
 			{
 				PrepareDatabaseInfo(databaseComboBox.Text);
 				e.Handled = true;
