@@ -7,7 +7,7 @@ using Xunit;
 namespace evvoNo.Tests
 {
     /// <summary>
-    /// The command-line jobs (C1-C11) through ParseCommandString.Proccess, as Program.Main calls it
+    /// The command-line jobs through ParseCommandString.Proccess, as Program.Main calls it
     /// behind the licence check, against the SQL Server stand-in.
     /// </summary>
     public class CommandLineTests

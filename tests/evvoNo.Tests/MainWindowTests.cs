@@ -8,7 +8,7 @@ using Xunit;
 namespace evvoNo.Tests
 {
     /// <summary>
-    /// The main window's jobs (G1, G3-G9) against the SQL Server stand-in, checked on its disk and
+    /// The main window's jobs against the SQL Server stand-in, checked on its disk and
     /// catalog; message boxes are answered by the test.
     /// </summary>
     public class MainWindowTests

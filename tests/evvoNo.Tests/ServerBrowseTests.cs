@@ -8,7 +8,7 @@ namespace evvoNo.Tests
         const string Host = "127.0.0.1";
 
         /// <summary>
-        /// G2: the last item of the server list opens ServerListForm; the chosen server is connected.
+        /// The last item of the server list opens ServerListForm; the chosen server is connected.
         /// </summary>
         [Fact]
         public void BrowseForMoreConnectsTheChosenServer()

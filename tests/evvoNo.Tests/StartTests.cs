@@ -7,7 +7,7 @@ namespace evvoNo.Tests
     public class StartTests
     {
         /// <summary>
-        /// S1: the licence check refuses with the stand-in protector, the welcome dialog shows the
+        /// The licence check refuses with the stand-in protector, the welcome dialog shows the
         /// refusal, and nothing that Main would do next runs.
         /// </summary>
         [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 namespace evvoNo.Tests
 {
     /// <summary>
-    /// S2: the update check at the main window's start, against a plain static server on this
+    /// The update check at the main window's start, against a plain static server on this
     /// machine standing in for the update server.
     /// </summary>
     public class UpdateTests
